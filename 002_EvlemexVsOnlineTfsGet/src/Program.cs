@@ -33,6 +33,7 @@ namespace Evlemex.VsOnline.TfsGet
                 // Any parse or action failure lands in the catch block below, so bad input always
                 // ends with usage help.
                 TfsParameters tfsParameters = paramParser.Parse(args);
+                VerifyServerUrl(tfsParameters);
 
                 //--get available workspace within the specified team collection:
                 if (tfsParameters.IsWorkspaces)

@@ -197,7 +197,7 @@ namespace Evlemex.VsOnline.Core.Services
             }
             else
             {
-                return "Ignored workspace deletion. Workspace already exists!\n\n";
+                return "Ignored workspace deletion. Workspace does not exist!\n\n";
             }
 
         }
