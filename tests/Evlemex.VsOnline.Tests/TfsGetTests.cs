@@ -116,11 +116,12 @@ namespace Evlemex.VsOnline.Tests
         }
 
         [Fact]
-        public void Get_OverwritesOlderLocalFile()
+        public void Get_OverwritesOlderLocalFile_AndRemovesDeletedOne()
         {
             CreateAndMap("ws1");
             string file = Path.Combine(local, "a.txt");
             File.WriteAllText(file, "stale");
+            File.WriteAllText(Path.Combine(local, "gone.txt"), "deleted on the server");
             File.SetLastWriteTime(file, new DateTime(2020, 1, 1));
 
             var result = Run("get", local);
@@ -128,6 +129,7 @@ namespace Evlemex.VsOnline.Tests
             Assert.Equal(0, result.Code);
             Assert.Contains("Get latest done!", result.Out);
             Assert.Equal("A2", File.ReadAllText(file));
+            Assert.False(File.Exists(Path.Combine(local, "gone.txt")));
         }
 
         [Fact]
