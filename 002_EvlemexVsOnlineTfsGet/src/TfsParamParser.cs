@@ -77,7 +77,7 @@ namespace Evlemex.VsOnline.TfsGet
                         tfsParameters.ServerUrl = value;
                         break;
                     case "-login":
-                        string[] login = (value ?? string.Empty).Split(new[] { ',' }, 2);
+                        string[] login = value.Split(new[] { ',' }, 2);
                         tfsParameters.LoginName = login[0];
                         tfsParameters.Credentials = new NetworkCredential(login[0], login.Length > 1 ? login[1] : null);
                         break;
