@@ -11,7 +11,7 @@ namespace Microsoft.TeamFoundation.Client
     /// A connection to the server folder at the collection URL. There is no sign-in service here,
     /// so the credentials are not checked.
     /// </summary>
-    public class TfsTeamProjectCollection
+    public class TfsTeamProjectCollection : IDisposable
     {
         private readonly Uri uri;
 
@@ -35,6 +35,10 @@ namespace Microsoft.TeamFoundation.Client
         public T GetService<T>() where T : class
         {
             return new VersionControlServer(uri.LocalPath) as T;
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

@@ -74,13 +74,13 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 
         /// <summary>
         /// The changesets that touch path, created within [versionFrom, versionTo], newest first
-        /// unless sortAscending, at most maxCount.
+        /// unless sortAscending, at most maxCount. A versionTo of Latest sets no end.
         /// </summary>
         public IEnumerable QueryHistory(string path, VersionSpec version, int deletionId, RecursionType recursion, string user,
             VersionSpec versionFrom, VersionSpec versionTo, int maxCount, bool includeChanges, bool slotMode, bool includeDownloadInfo, bool sortAscending)
         {
             DateTime from = ((DateVersionSpec)versionFrom).Date;
-            DateTime to = ((DateVersionSpec)versionTo).Date;
+            DateTime to = (versionTo as DateVersionSpec)?.Date ?? DateTime.MaxValue;
             var changesets = LoadChangesets().Where(c => c.CreationDate >= from && c.CreationDate <= to && c.Changes.Any(change => IsUnder(change.Item.ServerItem, path)));
             changesets = sortAscending ? changesets.OrderBy(c => c.CreationDate) : changesets.OrderByDescending(c => c.CreationDate);
             return changesets.Take(maxCount).ToArray();

@@ -118,6 +118,9 @@ namespace Evlemex.VsOnline.Tests
         [Fact]
         public void Get_OverwritesOlderLocalFile_AndRemovesDeletedOne()
         {
+            // An earlier workspace whose only folder is cloaked, so it has no local path.
+            File.WriteAllText(Path.Combine(collection, "workspaces.json"),
+                @"[ { ""Name"": ""old"", ""OwnerDisplayName"": ""bob"", ""Folders"": [ { ""ServerItem"": ""$/Proj/sub"", ""LocalItem"": null } ] } ]");
             CreateAndMap("ws1");
             string file = Path.Combine(local, "a.txt");
             File.WriteAllText(file, "stale");
@@ -141,6 +144,7 @@ namespace Evlemex.VsOnline.Tests
             Assert.Contains(" Delete $/Proj/gone.txt", output);
             Assert.DoesNotContain("Changeset: 1", output);
             Assert.Contains("No history entries", Run("history", "$/Proj", "-version:D2020-01-01T00:00:00Z~D2020-12-31T00:00:00Z").Out);
+            Assert.Contains("Changeset: 3", Run("history", "$/Proj", "-version:D2026-02-15T00:00:00Z").Out);
         }
 
         [Theory]

@@ -368,9 +368,9 @@ namespace Evlemex.VsOnline.Core.Services
             // Workspaces of LoginName on any computer are searched.
             var workspaces = VersionControlServer.QueryWorkspaces(null, tfsParameters.LoginName, null);
             // The target path matches a mapped folder case-insensitively and ignoring surrounding
-            // spaces, but only as a whole path. A subfolder of a mapping does not match. If
-            // several workspaces match, the first one is used.
-            var workspace = workspaces.FirstOrDefault(ws => ws.Folders.Any(f => f.LocalItem.ToLower().Trim() == tfsParameters.LatestVersion.TargetPath.ToLower().Trim()));
+            // spaces, but only as a whole path. A subfolder of a mapping does not match, nor does a
+            // cloaked folder, which has no local path. If several workspaces match, the first one is used.
+            var workspace = workspaces.FirstOrDefault(ws => ws.Folders.Any(f => f.LocalItem?.ToLower().Trim() == tfsParameters.LatestVersion.TargetPath.ToLower().Trim()));
             if (workspace != null)
             {
                 // Overwrite lets the get replace local files that are writable.
@@ -412,7 +412,8 @@ namespace Evlemex.VsOnline.Core.Services
 
             // Arguments after the slot: at most 5 changesets, changes included so Changes is
             // filled below, slot mode, download info, and sortAscending false, which puts the
-            // newest first. A missing date becomes DateTime's default value.
+            // newest first. A missing start date becomes DateTime's default value, and a missing end
+            // date the latest version.
             var history = VersionControlServer.QueryHistory(
                     tfsParameters.History.ServerProjectPath,
                     VersionSpec.Latest,
@@ -420,7 +421,7 @@ namespace Evlemex.VsOnline.Core.Services
                     RecursionType.Full,
                     null,
                     new DateVersionSpec(tfsParameters.History.VersionFrom ?? new DateTime()),
-                    new DateVersionSpec(tfsParameters.History.VersionTo ?? new DateTime()),
+                    tfsParameters.History.VersionTo.HasValue ? new DateVersionSpec(tfsParameters.History.VersionTo.Value) : VersionSpec.Latest,
                     5,
                     true,
                     true,
@@ -506,6 +507,7 @@ namespace Evlemex.VsOnline.Core.Services
                     // a failed one.
                     CurrentTfsTeamProjectCollection = null;
                     VersionControlServer = null;
+                    tfsProjectCollection.Dispose();
 
                     throw new AuthenticationFailureException("TFS Authentication Failed", tfsParameters.ServerUrl, ex);
                 }
