@@ -28,9 +28,9 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
             return Folders.Any(f => VersionControlServer.IsUnder(local, f.LocalItem));
         }
 
-        public void Map(string teamProject, string sourceProject)
+        public void Map(string serverItem, string localItem)
         {
-            string local = Path.GetFullPath(sourceProject);
+            string local = Path.GetFullPath(localItem);
             List<Workspace> workspaces = Server.LoadWorkspaces();
             Workspace other = workspaces.FirstOrDefault(w => !IsSame(w) && w.Folders.Any(f => string.Equals(f.LocalItem, local, StringComparison.OrdinalIgnoreCase)));
             if (other != null)
@@ -38,7 +38,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
                 throw new MappingConflictException("The path " + local + " is already mapped in workspace " + other.Name + ";" + other.OwnerDisplayName + ".");
             }
 
-            Folders.Add(new WorkingFolder { ServerItem = teamProject, LocalItem = local });
+            Folders.Add(new WorkingFolder { ServerItem = serverItem, LocalItem = local });
             workspaces[workspaces.FindIndex(IsSame)] = this;
             Server.SaveWorkspaces(workspaces);
         }
