@@ -536,9 +536,7 @@ namespace Evlemex.VsOnline.Core.Services
             // to "", which gives the target path.
             if (local.StartsWith("/")) local = local.TrimStart('/');
 
-            string localFilePath = Path.Combine(targetDownloadPath, local);
-
-            return localFilePath;
+            return Path.Combine(targetDownloadPath, local);
         }
 
         #endregion
